@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Autodesk.Revit.UI;
+using Xunit;
+
+namespace ZallaNix.Tests
+{
+    public class StartTests : Session
+    {
+        [Fact]
+        public void RibbonShowsThePanelsOfTheThemeThatHoldItemsForTheDocument()
+        {
+            var ui = new UIControlledApplication();
+            Func<RibbonItem, RibbonItem>[] marks = { i => i, DMRibbon.MarkFamily, DMRibbon.MarkHelp };
+            RibbonPanel[] panels = new[] { "-light", "-dark" }.SelectMany(theme => marks.Select(mark =>
+            {
+                RibbonPanel panel = DMRibbon.CreatePanel(ui, "Test", "Panel" + theme);
+                mark(panel.AddItem(new PushButtonData("Button", "Button", "", "")));
+                return panel;
+            })).ToArray();
+
+            DMRibbon.ApplyVisibility("Test", "-dark", false);
+            Assert.Equal(new[] { false, false, false, true, false, true }, panels.Select(p => p.Visible));
+            DMRibbon.ApplyVisibility("Test", "-light", true);
+            Assert.Equal(new[] { false, true, true, false, false, false }, panels.Select(p => p.Visible));
+        }
+
+        class Failing : DMCommand
+        {
+            protected override Result Run(UIApplication app) { throw new InvalidOperationException("the pipe run is open"); }
+        }
+
+        [Fact]
+        public void ACommandWhoseWorkThrowsFailsAndShowsTheError()
+        {
+            Assert.Equal(Result.Failed, Run(new Failing()));
+            Assert.Contains("the pipe run is open", output.ToString());
+        }
+
+        [Fact]
+        public void ThreadExceptionReportsItAndClosesTheShownForm()
+        {
+            DMThread.currentForm = new Form();
+            DMThread.currentForm.Show();
+            DMThread.Exception(null, new ThreadExceptionEventArgs(new Exception("the dialog broke")));
+            Assert.Contains("the dialog broke", output.ToString());
+            Assert.True(DMThread.currentForm.IsDisposed);
+
+            DMThread.currentForm = new Form();
+            DMThread.currentForm.Show();
+            DMThread.Exception(null, null);
+            DMThread.currentForm = null;
+            Assert.Contains("Exception is null", output.ToString());
+            DMAnalytics.Flush();
+            Assert.Contains("thread_exception_args_null", File.ReadAllText(Path.Combine(home, "AquaBIM", "analytics.log")));
+        }
+    }
+}
