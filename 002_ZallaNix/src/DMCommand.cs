@@ -26,6 +26,12 @@ namespace ZallaNix
             }
         }
 
+        protected static Result Browse(string sUrl)
+        {
+            DMUtil.Browse(sUrl);
+            return Result.Succeeded;
+        }
+
         public static void HandleException(string sWhere, Exception ex) => HandleException(sWhere, null, ex);
 
         public static void HandleException(string sWhere, ControlledApplication app, Exception ex)
