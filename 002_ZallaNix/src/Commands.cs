@@ -21,8 +21,3 @@ namespace ZallaNix.PipeSizing
     public class ConnectorLoadsTracker { public static void Register(UIControlledApplication application) { } }
     public class SizingTableDrawingsWatcher { public static void Register(UIControlledApplication application) { } }
 }
-namespace ZallaNix
-{
-    public class cmd_Z_05_Help_UL : DMPendingCommand { public static string name = "Update License"; }
-    public class cmd_Z_06_Help_CheckInLicense : DMPendingCommand { public static string name = "Check In License"; }
-}

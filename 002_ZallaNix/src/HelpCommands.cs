@@ -43,7 +43,7 @@ namespace ZallaNix
         public static string name = "About";
         protected override Result Run(UIApplication app)
         {
-            DMUtil.MessageBox("AquaBIM\n\n" + Version.Name + "\n" + Version.Build + "\nRevit Version: " + app.Application.VersionNumber);
+            DMUtil.MessageBox("AquaBIM\n\n" + Version.Name + "\n" + Version.Build + "\nRevit Version: " + app.Application.VersionNumber + "\n\n" + DMLicense.State);
             return Result.Succeeded;
         }
     }
