@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -8,6 +11,14 @@ namespace ZallaNix.Tests
 {
     public class HelpTests : Session
     {
+        static HelpTests() => LicenseServer.Start("http://127.0.0.1:48734/");
+
+        public HelpTests()
+        {
+            DMUtil.RegPut("sLicenseServer", "http://127.0.0.1:48734/");
+            DMUtil.RegPut("sLicenseKey", "");
+        }
+
         [Fact]
         public void CheckForUpdatesWithNoUpdateServerWarns()
         {
@@ -16,10 +27,10 @@ namespace ZallaNix.Tests
         }
 
         [Fact]
-        public void AboutShowsVersionAndBuild()
+        public void AboutShowsVersionBuildAndLicense()
         {
-            Assert.Equal(Result.Succeeded, Run(new cmd_Z_09_Help_About()));
-            Assert.Contains(Version.Name + "\n" + Version.Build, output.ToString());
+            Run(new cmd_Z_09_Help_About());
+            Assert.Contains(Version.Name + "\n" + Version.Build + "\nRevit Version: 2026\n\nNo license is activated.", output.ToString());
         }
 
         [Fact]
@@ -28,11 +39,8 @@ namespace ZallaNix.Tests
             string file = Path.Combine(home, ".claude.json");
             File.WriteAllText(file, "{\"theme\": \"dark\"}");
             Answer("2");
-            Assert.Equal(Result.Succeeded, Run(new cmd_AI_ConfigureAgent()));
-            JObject config = JObject.Parse(File.ReadAllText(file));
-            Assert.Equal("dark", (string)config["theme"]);
-            Assert.Equal(McpServerHost.Url, (string)config["mcpServers"]["aquabim"]["url"]);
-
+            Run(new cmd_AI_ConfigureAgent());
+            Assert.Equal("{'theme':'dark','mcpServers':{'aquabim':{'type':'http','url':'" + McpServerHost.Url + "'}}}", JObject.Parse(File.ReadAllText(file)).ToString(0).Replace('"', '\''));
             File.WriteAllText(file, "{\"theme\": ");
             Answer("2");
             Assert.Equal(Result.Failed, Run(new cmd_AI_ConfigureAgent()));
@@ -43,10 +51,49 @@ namespace ZallaNix.Tests
         public void ConfigureCodexReplacesItsTable()
         {
             string file = Path.Combine(Directory.CreateDirectory(Path.Combine(home, ".codex")).FullName, "config.toml");
-            File.WriteAllText(file, "model = \"o3\"\n[mcp_servers.aquabim]\nurl = \"http://old\"\n[mcp_servers.other]\ncommand = \"x\"\n");
+            File.WriteAllText(file, "model = 1\n[mcp_servers.aquabim]\nurl = 2\n[x]\n");
             Answer("3");
-            Assert.Equal(Result.Succeeded, Run(new cmd_AI_ConfigureAgent()));
-            Assert.Equal("model = \"o3\"\n[mcp_servers.other]\ncommand = \"x\"\n\n[mcp_servers.aquabim]\nurl = \"" + McpServerHost.Url + "\"\n", File.ReadAllText(file));
+            Run(new cmd_AI_ConfigureAgent());
+            Assert.Equal("model = 1\n[x]\n\n[mcp_servers.aquabim]\nurl = \"" + McpServerHost.Url + "\"\n", File.ReadAllText(file));
+        }
+
+        // The person types the key into the Update License dialog and presses OK, then Cancel if it is still open.
+        static void Enter(string key)
+        {
+            EventHandler idle = null;
+            Application.Idle += idle = (s, e) =>
+            {
+                Application.Idle -= idle;
+                Form form = DMThread.currentForm;
+                form.Controls.OfType<TextBox>().Single().Text = key;
+                ((Button)form.AcceptButton).PerformClick();
+                if (form.DialogResult != DialogResult.OK) ((Button)form.CancelButton).PerformClick();
+            };
+        }
+
+        [Fact]
+        public void UpdateLicenseIsRefusedAndStoresNoKey()
+        {
+            Enter("AQUA-1234");
+            Assert.Equal(Result.Failed, Run(new cmd_Z_05_Help_UL()));
+            Assert.Contains("refuses every request (/activate)", output.ToString());
+            Assert.Equal("", DMUtil.RegGetStr("sLicenseKey"));
+        }
+
+        [Fact]
+        public void UpdateLicenseWithAnEmptyKeySendsNothing()
+        {
+            int requests = LicenseServer.Requests;
+            Enter(" ");
+            Assert.Equal(Result.Cancelled, Run(new cmd_Z_05_Help_UL()));
+            Assert.Equal(requests, LicenseServer.Requests);
+        }
+
+        [Fact]
+        public void CheckInLicenseIsRefused()
+        {
+            Run(new cmd_Z_06_Help_CheckInLicense());
+            Assert.Contains("refuses every request (/checkin)", output.ToString());
         }
     }
 }

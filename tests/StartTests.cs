@@ -13,15 +13,13 @@ namespace ZallaNix.Tests
         [Fact]
         public void RibbonShowsThePanelsOfTheThemeThatHoldItemsForTheDocument()
         {
-            var ui = new UIControlledApplication();
             Func<RibbonItem, RibbonItem>[] marks = { i => i, DMRibbon.MarkFamily, DMRibbon.MarkHelp };
             RibbonPanel[] panels = new[] { "-light", "-dark" }.SelectMany(theme => marks.Select(mark =>
             {
-                RibbonPanel panel = DMRibbon.CreatePanel(ui, "Test", "Panel" + theme);
-                mark(panel.AddItem(new PushButtonData("Button", "Button", "", "")));
+                RibbonPanel panel = DMRibbon.CreatePanel(new UIControlledApplication(), "Test", theme);
+                mark(panel.AddItem(new PushButtonData("", "", "", "")));
                 return panel;
             })).ToArray();
-
             DMRibbon.ApplyVisibility("Test", "-dark", false);
             Assert.Equal(new[] { false, false, false, true, false, true }, panels.Select(p => p.Visible));
             DMRibbon.ApplyVisibility("Test", "-light", true);
@@ -30,7 +28,7 @@ namespace ZallaNix.Tests
 
         class Failing : DMCommand
         {
-            protected override Result Run(UIApplication app) { throw new InvalidOperationException("the pipe run is open"); }
+            protected override Result Run(UIApplication app) => throw new Exception("the pipe run is open");
         }
 
         [Fact]
@@ -43,14 +41,12 @@ namespace ZallaNix.Tests
         [Fact]
         public void ThreadExceptionReportsItAndClosesTheShownForm()
         {
-            DMThread.currentForm = new Form();
-            DMThread.currentForm.Show();
+            (DMThread.currentForm = new Form()).Show();
             DMThread.Exception(null, new ThreadExceptionEventArgs(new Exception("the dialog broke")));
             Assert.Contains("the dialog broke", output.ToString());
             Assert.True(DMThread.currentForm.IsDisposed);
 
-            DMThread.currentForm = new Form();
-            DMThread.currentForm.Show();
+            (DMThread.currentForm = new Form()).Show();
             DMThread.Exception(null, null);
             DMThread.currentForm = null;
             Assert.Contains("Exception is null", output.ToString());

@@ -23,10 +23,8 @@ namespace ZallaNix
             try
             {
                 using (var client = new WebClient())
-                {
                     sAnswer = Encoding.UTF8.GetString(client.UploadValues(new Uri(new Uri(sServer == "" ? "https://license.dorlera.biz/" : sServer), sAction),
                         new NameValueCollection { { "key", sKey }, { "machine", Environment.MachineName } }));
-                }
             }
             catch (WebException ex)
             {
@@ -59,16 +57,10 @@ namespace ZallaNix
             };
             DMThread.currentForm = form;
             Application.ThreadException += DMThread.Exception;
-            try
-            {
-                if (form.ShowDialog(new RevitWindowHandle(app)) != DialogResult.OK) return Result.Cancelled;
-            }
-            finally
-            {
-                Application.ThreadException -= DMThread.Exception;
-                DMThread.currentForm = null;
-                form.Dispose();
-            }
+            DialogResult result = form.ShowDialog(new RevitWindowHandle(app));
+            Application.ThreadException -= DMThread.Exception;
+            DMThread.currentForm = null;
+            if (result != DialogResult.OK) return Result.Cancelled;
             return DMLicense.Activate(key.Text.Trim()) ? Result.Succeeded : Result.Failed;
         }
     }

@@ -5,7 +5,7 @@ namespace ZallaNix
 {
     public class DMRibbon
     {
-        private static readonly List<(string sTab, RibbonPanel panel)> panels = new List<(string, RibbonPanel)>();
+        private static readonly List<RibbonPanel> panels = new List<RibbonPanel>();
         private static readonly HashSet<RibbonItem> familyItems = new HashSet<RibbonItem>(), helpItems = new HashSet<RibbonItem>();
 
         public static void CreateTab(UIControlledApplication application, string sTab) => application.CreateRibbonTab(sTab);
@@ -13,7 +13,7 @@ namespace ZallaNix
         public static RibbonPanel CreatePanel(UIControlledApplication application, string sTab, string sName)
         {
             RibbonPanel panel = application.CreateRibbonPanel(sTab, sName);
-            panels.Add((sTab, panel));
+            panels.Add(panel);
             return panel;
         }
 
@@ -31,19 +31,17 @@ namespace ZallaNix
             return item;
         }
 
-        // sTheme: "-light" or "-dark"; a panel with no item to show is hidden
+        // shows the panels of the theme ("-light" or "-dark") that hold an item for the document
         public static void ApplyVisibility(string sTab, string sTheme, bool bIsFamilyDoc)
         {
-            foreach (var (sPanelTab, panel) in panels)
+            foreach (RibbonPanel panel in panels)
             {
-                if (sPanelTab != sTab) continue;
-                bool bAny = false;
+                panel.Visible = false;
                 foreach (RibbonItem item in panel.GetItems())
                 {
                     item.Visible = bIsFamilyDoc ? familyItems.Contains(item) || helpItems.Contains(item) : !familyItems.Contains(item);
-                    bAny |= item.Visible;
+                    panel.Visible |= item.Visible && panel.Name.EndsWith(sTheme);
                 }
-                panel.Visible = bAny && panel.Name.EndsWith(sTheme);
             }
         }
     }

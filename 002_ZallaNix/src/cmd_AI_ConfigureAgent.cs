@@ -12,34 +12,20 @@ namespace ZallaNix
     public class cmd_AI_ConfigureAgent : DMCommand
     {
         public static string name = "Configure AI Agent";
+        private static readonly string[] agents = { "Claude Desktop", "Claude Code", "Codex" };
 
         protected override Result Run(UIApplication app)
         {
             var dialog = new TaskDialog("AquaBIM") { TitleAutoPrefix = false, MainInstruction = "Which AI agent should work with AquaBIM?", CommonButtons = TaskDialogCommonButtons.Close };
-            dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Claude Desktop");
-            dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Claude Code");
-            dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink3, "Codex");
-            TaskDialogResult choice = dialog.Show();
-            string sUrl = McpServerHost.Url, sProfile = Environment.GetEnvironmentVariable("USERPROFILE"), sAgent, sFile;
-            if (choice == TaskDialogResult.CommandLink1)
-            {
-                sAgent = "Claude Desktop";
-                sFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Claude", "claude_desktop_config.json");
-            }
-            else if (choice == TaskDialogResult.CommandLink2)
-            {
-                sAgent = "Claude Code";
-                sFile = Path.Combine(sProfile, ".claude.json");
-            }
-            else if (choice == TaskDialogResult.CommandLink3)
-            {
-                sAgent = "Codex";
-                sFile = Path.Combine(sProfile, ".codex", "config.toml");
-            }
-            else return Result.Cancelled;
+            for (int i = 0; i < agents.Length; i++) dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1 + i, agents[i]);
+            int iAgent = dialog.Show() - TaskDialogResult.CommandLink1;
+            if (iAgent < 0 || iAgent >= agents.Length) return Result.Cancelled;
 
+            string sUrl = McpServerHost.Url, sProfile = Environment.GetEnvironmentVariable("USERPROFILE");
+            string sFile = iAgent == 0 ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Claude", "claude_desktop_config.json")
+                : iAgent == 1 ? Path.Combine(sProfile, ".claude.json") : Path.Combine(sProfile, ".codex", "config.toml");
             string sText = File.Exists(sFile) ? File.ReadAllText(sFile) : "";
-            if (sAgent == "Codex")
+            if (iAgent == 2)
             {
                 sText = Regex.Replace(sText, @"(?ms)^\[mcp_servers\.aquabim\].*?(?=^\[|\z)", "").TrimEnd() + "\n\n[mcp_servers.aquabim]\nurl = \"" + sUrl + "\"\n";
             }
@@ -54,13 +40,12 @@ namespace ZallaNix
                 }
                 if (!(config["mcpServers"] is JObject servers)) config["mcpServers"] = servers = new JObject();
                 // Claude Desktop starts only local commands
-                servers["aquabim"] = sAgent == "Claude Code" ? new JObject { ["type"] = "http", ["url"] = sUrl }
-                    : new JObject { ["command"] = "npx", ["args"] = new JArray("-y", "mcp-remote", sUrl) };
+                servers["aquabim"] = iAgent == 1 ? new JObject { ["type"] = "http", ["url"] = sUrl } : new JObject { ["command"] = "npx", ["args"] = new JArray("-y", "mcp-remote", sUrl) };
                 sText = config.ToString();
             }
             Directory.CreateDirectory(Path.GetDirectoryName(sFile));
             File.WriteAllText(sFile, sText);
-            DMUtil.MessageBox("AquaBIM is added to " + sAgent + " (" + sFile + ").\n\nRestart " + sAgent + " to use it.");
+            DMUtil.MessageBox("AquaBIM is added to " + agents[iAgent] + " (" + sFile + ").\n\nRestart " + agents[iAgent] + " to use it.");
             return Result.Succeeded;
         }
     }

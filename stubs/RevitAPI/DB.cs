@@ -9,10 +9,7 @@ namespace Autodesk.Revit.Attributes
     public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { } }
 }
 
-namespace Autodesk.Revit.Exceptions
-{
-    public class ArgumentException : System.ArgumentException { public ArgumentException(string message) : base(message) { } }
-}
+namespace Autodesk.Revit.Exceptions { public class ArgumentException : System.ArgumentException { public ArgumentException(string message) : base(message) { } } }
 
 namespace Autodesk.Revit.ApplicationServices
 {
@@ -66,7 +63,7 @@ namespace Autodesk.Revit.DB
 
     public class Transaction : IDisposable
     {
-        public Transaction(Document document, string name) { }
+        public Transaction(Document doc, string name) { }
         public void Start() { }
         public void Commit() { }
         public void RollBack() { }
@@ -81,8 +78,8 @@ namespace Autodesk.Revit.DB
     public class PrimarySizeCriterion
     {
         public double MinimumSize, MaximumSize;
-        public PrimarySizeCriterion(double minimumSize, double maximumSize) { MinimumSize = minimumSize; MaximumSize = maximumSize; }
-        public static PrimarySizeCriterion All() { return new PrimarySizeCriterion(0, 1000); }
+        public PrimarySizeCriterion(double min, double max) { MinimumSize = min; MaximumSize = max; }
+        public static PrimarySizeCriterion All() => new PrimarySizeCriterion(0, 1000);
     }
 
     public class RoutingPreferenceRule
@@ -91,24 +88,21 @@ namespace Autodesk.Revit.DB
         public string Description;
         readonly List<PrimarySizeCriterion> criteria = new List<PrimarySizeCriterion>();
         public RoutingPreferenceRule(ElementId partId, string description) { MEPPartId = partId; Description = description; }
-        public void AddCriterion(PrimarySizeCriterion criterion) { criteria.Add(criterion); }
+        public void AddCriterion(PrimarySizeCriterion criterion) => criteria.Add(criterion);
         public int NumberOfCriteria => criteria.Count;
-        public PrimarySizeCriterion GetCriterion(int index) { return criteria[index]; }
+        public PrimarySizeCriterion GetCriterion(int index) => criteria[index];
     }
 
+    // keeps each group's rules in order
     public class RoutingPreferenceManager
     {
         public PreferredJunctionType PreferredJunctionType;
         Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>> rules = new Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>>();
-        List<RoutingPreferenceRule> Rules(RoutingPreferenceRuleGroupType g)
-        {
-            if (!rules.TryGetValue(g, out var list)) rules[g] = list = new List<RoutingPreferenceRule>();
-            return list;
-        }
-        public int GetNumberOfRules(RoutingPreferenceRuleGroupType g) { return Rules(g).Count; }
-        public RoutingPreferenceRule GetRule(RoutingPreferenceRuleGroupType g, int index) { return Rules(g)[index]; }
-        public void AddRule(RoutingPreferenceRuleGroupType g, RoutingPreferenceRule rule, int index) { Rules(g).Insert(index, rule); }
-        public void RemoveRule(RoutingPreferenceRuleGroupType g, int index) { Rules(g).RemoveAt(index); }
+        List<RoutingPreferenceRule> Rules(RoutingPreferenceRuleGroupType g) => rules.TryGetValue(g, out var list) ? list : rules[g] = new List<RoutingPreferenceRule>();
+        public int GetNumberOfRules(RoutingPreferenceRuleGroupType g) => Rules(g).Count;
+        public RoutingPreferenceRule GetRule(RoutingPreferenceRuleGroupType g, int index) => Rules(g)[index];
+        public void AddRule(RoutingPreferenceRuleGroupType g, RoutingPreferenceRule rule, int index) => Rules(g).Insert(index, rule);
+        public void RemoveRule(RoutingPreferenceRuleGroupType g, int index) => Rules(g).RemoveAt(index);
         internal RoutingPreferenceManager Copy()
         {
             var m = (RoutingPreferenceManager)MemberwiseClone();

@@ -1,5 +1,4 @@
-// A stand-in for Revit's API (RevitAPIUI.dll, AdWindows.dll), which runs only inside Revit: the members the add-in calls,
-// storing what they are given. A TaskDialog prints itself and reads the person's choice from standard input.
+// A stand-in for Revit's API (RevitAPIUI.dll, AdWindows.dll), which runs only inside Revit: the members the add-in calls.
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.ApplicationServices;
@@ -19,18 +18,17 @@ namespace Autodesk.Revit.UI
 {
     using Autodesk.Revit.UI.Events;
 
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
-    public interface IExternalApplication { Result OnStartup(UIControlledApplication application); Result OnShutdown(UIControlledApplication application); }
-    public interface IExternalCommand { Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements); }
-    public interface IExternalCommandAvailability { bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories); }
+    public enum Result { Failed = -1, Succeeded, Cancelled }
+    public interface IExternalApplication { Result OnStartup(UIControlledApplication a); Result OnShutdown(UIControlledApplication a); }
+    public interface IExternalCommand { Result Execute(ExternalCommandData data, ref string message, ElementSet elements); }
+    public interface IExternalCommandAvailability { bool IsCommandAvailable(UIApplication app, CategorySet categories); }
     public interface IExternalEventHandler { void Execute(UIApplication app); string GetName(); }
 
     public class ExternalEvent
     {
-        readonly IExternalEventHandler handler;
-        ExternalEvent(IExternalEventHandler handler) { this.handler = handler; }
-        public static ExternalEvent Create(IExternalEventHandler handler) { return new ExternalEvent(handler); }
-        // Revit calls the handler at its next idle moment, one call at a time, with the running session.
+        IExternalEventHandler handler;
+        public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent { handler = handler };
+        // Revit calls the handler at its next idle moment, with the running session
         public void Raise() { lock (handler) handler.Execute(UIApplication.session); }
     }
 
@@ -53,27 +51,26 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication = new ControlledApplication();
         public event EventHandler<ThemeChangedEventArgs> ThemeChanged;
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
-        public void CreateRibbonTab(string tabName) { }
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) { return new RibbonPanel { Name = panelName }; }
+        public void CreateRibbonTab(string tab) { }
+        public RibbonPanel CreateRibbonPanel(string tab, string name) => new RibbonPanel { Name = name };
     }
 
     public enum ContextualHelpType { Url }
-    public class ContextualHelp { public ContextualHelp(ContextualHelpType type, string path) { } }
+    public class ContextualHelp { public ContextualHelp(ContextualHelpType type, string url) { } }
     public class ButtonData
     {
         public string Name, ToolTip, AvailabilityClassName;
-        public ButtonData(string name) { Name = name; }
         public void SetContextualHelp(ContextualHelp help) { }
     }
-    public class PulldownButtonData : ButtonData { public PulldownButtonData(string name, string text) : base(name) { } }
-    public class PushButtonData : ButtonData { public PushButtonData(string name, string text, string assemblyName, string className) : base(name) { } }
+    public class PulldownButtonData : ButtonData { public PulldownButtonData(string name, string text) { Name = name; } }
+    public class PushButtonData : ButtonData { public PushButtonData(string name, string text, string assembly, string className) { Name = name; } }
 
     public class RibbonItem { public string Name; public bool Visible = true; }
     public class RibbonButton : RibbonItem { public object LargeImage, Image; }
     public class PushButton : RibbonButton { }
     public class PulldownButton : RibbonButton
     {
-        public PushButton AddPushButton(PushButtonData data) { return new PushButton { Name = data.Name }; }
+        public PushButton AddPushButton(PushButtonData data) => new PushButton { Name = data.Name };
         public void AddSeparator() { }
     }
 
@@ -89,7 +86,7 @@ namespace Autodesk.Revit.UI
             items.Add(item);
             return item;
         }
-        public IList<RibbonItem> GetItems() { return items; }
+        public IList<RibbonItem> GetItems() => items;
     }
 
     public enum TaskDialogResult { Close = 8, CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
@@ -100,15 +97,15 @@ namespace Autodesk.Revit.UI
     public class TaskDialog
     {
         public string Title, MainInstruction, MainContent;
-        public bool TitleAutoPrefix = true;
+        public bool TitleAutoPrefix;
         public TaskDialogIcon MainIcon;
         public TaskDialogCommonButtons CommonButtons;
         public TaskDialogResult DefaultButton = TaskDialogResult.Close;
         readonly SortedDictionary<int, string> links = new SortedDictionary<int, string>();
         public TaskDialog(string title) { Title = title; }
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) { links[id - TaskDialogCommandLinkId.CommandLink1 + 1] = mainContent; }
+        public void AddCommandLink(TaskDialogCommandLinkId id, string text) => links[id - TaskDialogCommandLinkId.CommandLink1 + 1] = text;
 
-        // a command link's number chooses it; an empty line or the end of input takes the default button
+        // prints itself and reads a command link's number; anything else takes the default button
         public TaskDialogResult Show()
         {
             Console.WriteLine("== " + Title + " " + MainIcon + " ==\n" + MainInstruction + "\n" + MainContent);
@@ -117,6 +114,6 @@ namespace Autodesk.Revit.UI
             return links.ContainsKey(n) ? TaskDialogResult.CommandLink1 + n - 1 : DefaultButton;
         }
 
-        public static TaskDialogResult Show(string title, string mainInstruction) { return new TaskDialog(title) { MainInstruction = mainInstruction }.Show(); }
+        public static TaskDialogResult Show(string title, string instruction) => new TaskDialog(title) { MainInstruction = instruction }.Show();
     }
 }

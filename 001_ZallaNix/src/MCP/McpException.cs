@@ -5,17 +5,14 @@ namespace ZallaNix.MCP
 {
     internal static class ErrorCodes
     {
-        public const int ParseError = -32700;
-        public const int MethodNotFound = -32601;
-        public const int InvalidParams = -32602;
-        public const int InternalError = -32603;
+        public const int ParseError = -32700, MethodNotFound = -32601, InvalidParams = -32602, InternalError = -32603;
     }
 
-    // Answered to the agent as a JSON-RPC error.
+    // answered to the agent as a JSON-RPC error
     internal class McpException : Exception
     {
-        public int Code { get; }
-        public JToken ErrorData { get; }
+        public readonly int Code;
+        public readonly JToken ErrorData;
 
         public McpException(int code, string message, JToken data = null) : base(message)
         {

@@ -27,11 +27,7 @@ namespace ZallaNix.MCP
             Listen(listener);
         }
 
-        public static void Stop()
-        {
-            listener?.Close();
-            listener = null;
-        }
+        public static void Stop() => listener?.Close();
 
         private static async void Listen(HttpListener l)
         {
@@ -62,17 +58,14 @@ namespace ZallaNix.MCP
                 }
                 outcome = new JProperty("result", await Call((string)message["method"], message["params"] as JObject));
             }
-            catch (McpException ex) { outcome = Error(ex.Code, ex.Message, ex.ErrorData); }
-            catch (Exception ex) { outcome = Error(ErrorCodes.InternalError, ex.Message, null); }
+            catch (Exception ex)
+            {
+                var error = new JObject { ["code"] = (ex as McpException)?.Code ?? ErrorCodes.InternalError, ["message"] = ex.Message };
+                if (ex is McpException m && m.ErrorData != null) error["data"] = m.ErrorData;
+                outcome = new JProperty("error", error);
+            }
             response.ContentType = "application/json";
             response.Close(Encoding.UTF8.GetBytes(new JObject(new JProperty("jsonrpc", "2.0"), new JProperty("id", id), outcome).ToString(Formatting.None)), false);
-        }
-
-        private static JProperty Error(int code, string message, JToken data)
-        {
-            var error = new JObject { ["code"] = code, ["message"] = message };
-            if (data != null) error["data"] = data;
-            return new JProperty("error", error);
         }
 
         private static async Task<JToken> Call(string method, JObject p)

@@ -7,14 +7,14 @@ using ZallaNix.Utilities;
 
 namespace ZallaNix.Utilities
 {
-    // Runs queued work in Revit's API context, where the external event calls it.
+    // Runs the queued work in Revit's API context, where Revit calls the external event's handler.
     public class DMExternalEventHandlerSingleton : IExternalEventHandler
     {
         private static DMExternalEventHandlerSingleton instance;
         private readonly ConcurrentQueue<Action<UIApplication>> queue = new ConcurrentQueue<Action<UIApplication>>();
         private ExternalEvent externalEvent;
 
-        // The first call must come from Revit's API context (OnStartup).
+        // first called in Revit's API context (OnStartup), where an ExternalEvent can be made
         public static DMExternalEventHandlerSingleton Instance()
         {
             if (instance == null)
@@ -36,7 +36,7 @@ namespace ZallaNix.Utilities
             while (queue.TryDequeue(out Action<UIApplication> work)) work(app);
         }
 
-        public string GetName() { return "AquaBIM"; }
+        public string GetName() => "AquaBIM";
     }
 }
 

@@ -9,9 +9,9 @@ namespace ZallaNix.Utilities.Extensions
 {
     public static class Extensions
     {
-        public static long GetIdValue(this ElementId id) { return id.Value; }
-        public static ElementId MakeElementId(this long id) { return new ElementId(id); }
-        public static BuiltInCategory GetBuiltInCategory(this Category category) { return category.BuiltInCategory; }
+        public static long GetIdValue(this ElementId id) => id.Value;
+        public static ElementId MakeElementId(this long id) => new ElementId(id);
+        public static BuiltInCategory GetBuiltInCategory(this Category category) => category.BuiltInCategory;
     }
 }
 
@@ -20,9 +20,7 @@ namespace ZallaNix.MCP
     internal static class DocumentTarget
     {
         public static UIDocument Resolve(UIApplication uiapp, JObject args)
-        {
-            return uiapp.ActiveUIDocument ?? throw new McpException(ErrorCodes.InvalidParams, "No document is open in Revit.");
-        }
+            => uiapp.ActiveUIDocument ?? throw new McpException(ErrorCodes.InvalidParams, "No document is open in Revit.");
     }
 
     internal static class McpWriteScope
@@ -58,7 +56,7 @@ namespace ZallaNix.MCP
 
     internal static class MepCurveShared
     {
-        // Sizes are in inches, the unit of the tools' inputSchema.
+        // sizes are in inches, the unit of the tool's inputSchema
         public static double? ReadLengthFeet(JObject obj, string key, double max, ForgeTypeId spec)
         {
             JToken v = obj[key];
@@ -68,21 +66,17 @@ namespace ZallaNix.MCP
             return inches / 12;
         }
 
-        public static double Inches(double feet) { return Math.Round(feet * 12, 6); }
+        public static double Inches(double feet) => Math.Round(feet * 12, 6);
     }
 
     internal static class RoutingShared
     {
         public static MEPCurveType RequireCurveType(Document doc, long id)
-        {
-            return doc.GetElement(id.MakeElementId()) as MEPCurveType ?? throw new McpException(ErrorCodes.InvalidParams,
+            => doc.GetElement(id.MakeElementId()) as MEPCurveType ?? throw new McpException(ErrorCodes.InvalidParams,
                 "curveTypeId " + id + " is not a pipe or duct type: " + AnnotationShared.Describe(doc, id) + ".", new JObject { ["kind"] = "NotFound" });
-        }
 
         private static RoutingPreferenceRuleGroupType[] Groups()
-        {
-            return Enum.GetValues(typeof(RoutingPreferenceRuleGroupType)).Cast<RoutingPreferenceRuleGroupType>().Where(g => g >= 0).ToArray();
-        }
+            => Enum.GetValues(typeof(RoutingPreferenceRuleGroupType)).Cast<RoutingPreferenceRuleGroupType>().Where(g => g >= 0).ToArray();
 
         public static RoutingPreferenceRuleGroupType Group(string name)
         {
@@ -94,10 +88,12 @@ namespace ZallaNix.MCP
         public static JObject Describe(Document doc, MEPCurveType type)
         {
             RoutingPreferenceManager m = type.RoutingPreferenceManager;
-            var groups = new JObject();
-            foreach (RoutingPreferenceRuleGroupType g in Groups())
+            return new JObject
             {
-                groups[g.ToString()] = new JArray(Enumerable.Range(0, m.GetNumberOfRules(g)).Select(i =>
+                ["id"] = type.Id.GetIdValue(),
+                ["name"] = type.Name,
+                ["preferredJunction"] = m.PreferredJunctionType == PreferredJunctionType.Tap ? "tap" : "tee",
+                ["groups"] = new JObject(Groups().Select(g => new JProperty(g.ToString(), Enumerable.Range(0, m.GetNumberOfRules(g)).Select(i =>
                 {
                     RoutingPreferenceRule r = m.GetRule(g, i);
                     PrimarySizeCriterion size = r.NumberOfCriteria > 0 ? r.GetCriterion(0) as PrimarySizeCriterion : null;
@@ -110,14 +106,7 @@ namespace ZallaNix.MCP
                         ["minSize"] = size == null ? null : (double?)MepCurveShared.Inches(size.MinimumSize),
                         ["maxSize"] = size == null ? null : (double?)MepCurveShared.Inches(size.MaximumSize),
                     };
-                }));
-            }
-            return new JObject
-            {
-                ["id"] = type.Id.GetIdValue(),
-                ["name"] = type.Name,
-                ["preferredJunction"] = m.PreferredJunctionType == PreferredJunctionType.Tap ? "tap" : "tee",
-                ["groups"] = groups,
+                })))),
             };
         }
     }
