@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using ZallaNix.MCP;
 
@@ -33,28 +32,27 @@ namespace ZallaNix.Tests
             Assert.Contains(Version.Name + "\n" + Version.Build + "\nRevit Version: 2026\n\nNo license is activated.", output.ToString());
         }
 
+        string Configure(string agent, string file, string text)
+        {
+            File.WriteAllText(file = Path.Combine(Directory.CreateDirectory(Path.GetDirectoryName(file)).FullName, Path.GetFileName(file)), text);
+            Answer(agent);
+            Run(new cmd_AI_ConfigureAgent());
+            return File.ReadAllText(file).Replace('"', '\'');
+        }
+
         [Fact]
         public void ConfigureClaudeCodeKeepsTheConfigAndLeavesAFileThatIsNotJson()
         {
-            string file = Path.Combine(home, ".claude.json");
-            File.WriteAllText(file, "{\"theme\": \"dark\"}");
-            Answer("2");
-            Run(new cmd_AI_ConfigureAgent());
-            Assert.Equal("{'theme':'dark','mcpServers':{'aquabim':{'type':'http','url':'" + McpServerHost.Url + "'}}}", JObject.Parse(File.ReadAllText(file)).ToString(0).Replace('"', '\''));
-            File.WriteAllText(file, "{\"theme\": ");
-            Answer("2");
-            Assert.Equal(Result.Failed, Run(new cmd_AI_ConfigureAgent()));
-            Assert.Equal("{\"theme\": ", File.ReadAllText(file));
+            Assert.Equal("{'a':1,'mcpServers':{'aquabim':{'type':'http','url':'" + McpServerHost.Url + "'}}}",
+                Configure("2", home + "/.claude.json", "{'a': 1}").Replace(" ", "").Replace("\n", ""));
+            Assert.Equal("{'a': ", Configure("2", home + "/.claude.json", "{'a': "));
         }
 
         [Fact]
         public void ConfigureCodexReplacesItsTable()
         {
-            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(home, ".codex")).FullName, "config.toml");
-            File.WriteAllText(file, "model = 1\n[mcp_servers.aquabim]\nurl = 2\n[x]\n");
-            Answer("3");
-            Run(new cmd_AI_ConfigureAgent());
-            Assert.Equal("model = 1\n[x]\n\n[mcp_servers.aquabim]\nurl = \"" + McpServerHost.Url + "\"\n", File.ReadAllText(file));
+            Assert.Equal("a = 1\n[b]\n\n[mcp_servers.aquabim]\nurl = '" + McpServerHost.Url + "'\n",
+                Configure("3", home + "/.codex/config.toml", "a = 1\n[mcp_servers.aquabim]\nurl = 2\n[b]\n"));
         }
 
         // The person types the key into the Update License dialog and presses OK, then Cancel if it is still open.

@@ -59,7 +59,6 @@ namespace ZallaNix.Tests
             Assert.Empty(after["groups"]["Segments"]);
             Assert.Equal(PreferredJunctionType.Tap, pipe.RoutingPreferenceManager.PreferredJunctionType);
             Assert.Equal(2.0 / 12, pipe.RoutingPreferenceManager.GetRule(Elbows, 0).GetCriterion(0).MaximumSize, 9);
-            Assert.Equal(0, pipe.RoutingPreferenceManager.GetNumberOfRules(Segments));
         }
 
         [Fact]

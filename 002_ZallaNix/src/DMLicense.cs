@@ -28,7 +28,7 @@ namespace ZallaNix
             }
             catch (WebException ex)
             {
-                string sWhy = ex.Response == null ? "The license server could not be reached: " + ex.Message : new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                string sWhy = ex.Response == null ? ex.Message : new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
                 DMUtil.MessageBoxWarning("Your AquaBIM license could not be " + sDone + ".\n\n" + sWhy);
                 return false;
             }

@@ -1,6 +1,5 @@
 // A stand-in for DorleRa's licence server, which can't be had here: it refuses every request with a reason.
-// `mono LicenseServer.exe PORT` serves http://127.0.0.1:PORT/; the registry setting sLicenseServer points AquaBIM at it.
-using System;
+// `mono LicenseServer.exe PORT` serves http://127.0.0.1:PORT/.
 using System.Net;
 using System.Text;
 using System.Threading;

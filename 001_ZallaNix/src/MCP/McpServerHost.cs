@@ -92,21 +92,16 @@ namespace ZallaNix.MCP
             }
         }
 
-        // described by its doc comment, from ZallaNix.xml beside ZallaNix.dll
-        private static JObject EditRoutingPreferences()
+        // described by its doc comment, in ZallaNix.xml beside ZallaNix.dll
+        private static JObject EditRoutingPreferences() => new JObject
         {
-            var paras = XDocument.Load(Path.ChangeExtension(typeof(McpServerHost).Assembly.Location, ".xml")).Descendants("member")
-                .First(m => (string)m.Attribute("name") == "T:" + typeof(EditRoutingPreferencesTool).FullName).Element("summary").Elements("para");
-            return new JObject
-            {
-                ["name"] = "edit_routing_preferences",
-                ["description"] = Regex.Replace(string.Join(" ", paras.Select(p => p.Value)), @"\s+", " "),
-                ["inputSchema"] = JObject.Parse(@"{type: 'object', required: ['curveTypeId'], properties: {
-                    curveTypeId: {type: 'integer'}, newTypeName: {type: 'string'}, preferredJunction: {enum: ['tee', 'tap']},
-                    changes: {type: 'array', items: {type: 'object', required: ['group', 'action'], properties: {
-                        group: {type: 'string'}, action: {enum: ['add', 'remove', 'clear']}, partId: {type: 'integer'}, index: {type: 'integer'},
-                        description: {type: 'string'}, minSize: {type: 'number', description: 'inches'}, maxSize: {type: 'number', description: 'inches'}}}}}}"),
-            };
-        }
+            ["name"] = "edit_routing_preferences",
+            ["description"] = Regex.Replace(string.Join(" ", XDocument.Load(Path.ChangeExtension(typeof(McpServerHost).Assembly.Location, "xml")).Descendants("member")
+                .First(m => (string)m.Attribute("name") == "T:" + typeof(EditRoutingPreferencesTool).FullName).Element("summary").Elements().Select(p => p.Value)), @"\s+", " "),
+            ["inputSchema"] = JObject.Parse(@"{type: 'object', required: ['curveTypeId'], properties: {curveTypeId: {type: 'integer'}, newTypeName: {type: 'string'},
+                preferredJunction: {enum: ['tee', 'tap']}, changes: {type: 'array', items: {type: 'object', required: ['group', 'action'], properties: {
+                group: {type: 'string'}, action: {enum: ['add', 'remove', 'clear']}, partId: {type: 'integer'}, index: {type: 'integer'}, description: {type: 'string'},
+                minSize: {type: 'number', description: 'inches'}, maxSize: {type: 'number', description: 'inches'}}}}}}"),
+        };
     }
 }
