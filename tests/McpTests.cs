@@ -31,10 +31,13 @@ namespace ZallaNix.Tests
                 pipe.RoutingPreferenceManager.AddRule(group, new RoutingPreferenceRule(new ElementId(part), ""), 0);
         }
 
-        static JObject Call(string method, string parameters)
+        static JObject Call(string method, string parameters, string origin = null)
         {
             using (var client = new WebClient())
+            {
+                if (origin != null) client.Headers["Origin"] = origin;
                 return JObject.Parse(client.UploadString(McpServerHost.Url, "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"" + method + "\",\"params\":" + JObject.Parse(parameters) + "}"));
+            }
         }
 
         static JToken Edit(string arguments) => Call("tools/call", "{name: 'edit_routing_preferences', arguments: " + arguments + "}");
@@ -44,7 +47,9 @@ namespace ZallaNix.Tests
         [Fact]
         public void ToolsListNamesTheTool()
         {
-            Assert.Equal("edit_routing_preferences", (string)Call("tools/list", "{}")["result"]["tools"].Single()["name"]);
+            Assert.Equal("edit_routing_preferences", (string)Call("tools/list", "{}", "http://localhost:6274")["result"]["tools"].Single()["name"]);
+            var refused = Assert.Throws<WebException>(() => Call("tools/list", "{}", "https://example.com"));
+            Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
         }
 
         [Fact]

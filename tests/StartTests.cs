@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
@@ -24,6 +25,9 @@ namespace ZallaNix.Tests
             Assert.Equal(new[] { false, false, false, true, false, true }, panels.Select(p => p.Visible));
             DMRibbon.ApplyVisibility("Test", "-light", true);
             Assert.Equal(new[] { false, true, true, false, false, false }, panels.Select(p => p.Visible));
+            UIThemeManager.CurrentTheme = UITheme.Dark; // switched on the start screen, with no document open
+            typeof(Main).GetMethod("application_ThemeChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Main(), new object[] { new UIApplication(), new Autodesk.Revit.UI.Events.ThemeChangedEventArgs() });
+            Assert.Equal(new[] { false, false, false, true, false, true }, panels.Select(p => p.Visible));
         }
 
         class Failing : DMCommand

@@ -85,7 +85,7 @@ namespace ZallaNix
             if (app == null)
                 return;
 
-            bool bIsFamilyDoc = app.ActiveUIDocument.Document.IsFamilyDocument;
+            bool bIsFamilyDoc = app.ActiveUIDocument?.Document.IsFamilyDocument ?? false;
             string sTheme = "-light";
             if (UIThemeManager.CurrentTheme == Autodesk.Revit.UI.UITheme.Dark)
             {

@@ -42,6 +42,14 @@ namespace ZallaNix.MCP
 
         private static async Task Answer(HttpListenerRequest request, HttpListenerResponse response)
         {
+            // a browser names the page's site in Origin: only pages on this machine may call
+            string origin = request.Headers["Origin"];
+            if (origin != null && !Regex.IsMatch(origin, @"^https?://(localhost|127\.0\.0\.1|\[::1\])(:\d+)?$"))
+            {
+                response.StatusCode = 403;
+                response.Close();
+                return;
+            }
             JToken id = null;
             JProperty outcome;
             try
