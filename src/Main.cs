@@ -143,13 +143,13 @@ namespace ZallaNix
             string sLargeImage, string sSmallImage
             )
         {
-            PulldownButtonData pulldownToolbarData = new PulldownButtonData(sInternalNamePulldown, sLabelPulldown);
-            pulldownToolbarData.ToolTip = sTooltipPulldown;
-            pulldownToolbarData.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, sHelpUrlPulldown));
+            PulldownButtonData pulldownData = new PulldownButtonData(sInternalNamePulldown, sLabelPulldown);
+            pulldownData.ToolTip = sTooltipPulldown;
+            pulldownData.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, sHelpUrlPulldown));
 
-            Autodesk.Revit.UI.PulldownButton itemNewOrder = (panel.AddItem(pulldownToolbarData) as global::Autodesk.Revit.UI.PulldownButton);
-            AddImages(itemNewOrder, sLargeImage, sSmallImage);
-            return itemNewOrder;
+            Autodesk.Revit.UI.PulldownButton pulldown = (panel.AddItem(pulldownData) as global::Autodesk.Revit.UI.PulldownButton);
+            AddImages(pulldown, sLargeImage, sSmallImage);
+            return pulldown;
         }
 
         private global::Autodesk.Revit.UI.PushButton CreateButtons(RibbonPanel panel,
@@ -162,16 +162,16 @@ namespace ZallaNix
             // Create a push button to trigger a command add it to the ribbon panel:
             PushButtonData buttonData = CreatePushButton(sName, sRibbonLabel, sCommand, sTooltip, sHelpUrl, false);
 
-            global::Autodesk.Revit.UI.PushButton itemNewOrder = panel.AddItem(buttonData) as global::Autodesk.Revit.UI.PushButton;
-            AddImages(itemNewOrder, sLargeImage, sSmallImage);
+            global::Autodesk.Revit.UI.PushButton button = panel.AddItem(buttonData) as global::Autodesk.Revit.UI.PushButton;
+            AddImages(button, sLargeImage, sSmallImage);
 
             if (pulldown != null)
             {
-                global::Autodesk.Revit.UI.PushButton itemNewOrder2 = pulldown.AddPushButton(CreatePushButton(sName, sName, sCommand, sTooltip, sHelpUrl, false));
-                AddImages(itemNewOrder2, sLargeImage, sSmallImage);
+                global::Autodesk.Revit.UI.PushButton pulldownItem = pulldown.AddPushButton(CreatePushButton(sName, sName, sCommand, sTooltip, sHelpUrl, false));
+                AddImages(pulldownItem, sLargeImage, sSmallImage);
             }
 
-            return itemNewOrder;
+            return button;
         }
 
         private void CreatePulldownButtons(global::Autodesk.Revit.UI.PulldownButton pulldown, global::Autodesk.Revit.UI.PulldownButton general, 

@@ -42,16 +42,16 @@ namespace ZallaNix
                 return;
             }
 
-            StreamReader reader2 = File.OpenText(f);
-            string sNewBuild = reader2.ReadLine();
+            StreamReader reader = File.OpenText(f);
+            string sNewBuild = reader.ReadLine();
             if ((DMUtil.atoi(sNewBuild) > iCurrentVersion))
             {
                 long iNextUpdateCheckDate = DMUtil.RegGetLong("iNextUpdateCheckDate");
                 string sBuildToIgnore = DMUtil.RegGetStr("sBuildToIgnore");
                 if (bDisplayError || (((iNextUpdateCheckDate < DateTime.Today.ToUniversalTime().Ticks) && sBuildToIgnore != sNewBuild)))
                 {
-                    reader2.ReadLine();
-                    string sNewVersion = reader2.ReadLine();
+                    reader.ReadLine();
+                    string sNewVersion = reader.ReadLine();
 
                     TaskDialog dialog = new TaskDialog("AquaBIM");
                     dialog.TitleAutoPrefix = false;
@@ -91,7 +91,7 @@ namespace ZallaNix
                     DMUtil.MessageBox("You are running the latest version of AquaBIM.\n\n" + Name + "\n" + Build + "\nRevit Version: " + app.VersionNumber + "\n\nWebsite Build: " + sNewBuild);
                 }
             }
-            reader2.Close();
+            reader.Close();
         }
 
         private static string DownloadVersionFile()

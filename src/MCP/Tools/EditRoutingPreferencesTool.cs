@@ -90,9 +90,9 @@ namespace ZallaNix.MCP.Tools
                                 var rule = new RoutingPreferenceRule(pe.Id, ch.Value<string>("description") ?? "");
                                 double? lo = MepCurveShared.ReadLengthFeet(ch, "minSize", 400, sizeSpec), hi = MepCurveShared.ReadLengthFeet(ch, "maxSize", 400, sizeSpec);
                                 rule.AddCriterion(lo.HasValue || hi.HasValue ? new PrimarySizeCriterion(lo ?? 0, hi ?? PrimarySizeCriterion.All().MaximumSize) : PrimarySizeCriterion.All());
-                                int at2 = ch.Value<int?>("index") ?? count;
-                                if (at2 < 0 || at2 > count) throw new McpException(ErrorCodes.InvalidParams, at + ": index " + at2 + " is out of range (0–" + count + ").");
-                                m.AddRule(g, rule, at2);
+                                int insertAt = ch.Value<int?>("index") ?? count;
+                                if (insertAt < 0 || insertAt > count) throw new McpException(ErrorCodes.InvalidParams, at + ": index " + insertAt + " is out of range (0–" + count + ").");
+                                m.AddRule(g, rule, insertAt);
                                 break;
                             }
                             default: throw new McpException(ErrorCodes.InvalidParams, at + ".action must be 'add', 'remove' or 'clear'.");
