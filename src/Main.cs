@@ -114,7 +114,7 @@ namespace ZallaNix
         {
             try
             {
-                if (sLargeImage != ("")) { button.LargeImage = new BitmapImage(new Uri(DMUtil.InstallFilePath("Images\\" + sLargeImage))); }
+                if (sLargeImage != "") { button.LargeImage = new BitmapImage(new Uri(DMUtil.InstallFilePath("Images\\" + sLargeImage))); }
             }
             catch (FileNotFoundException fnfex)
             {
@@ -126,7 +126,7 @@ namespace ZallaNix
             }
             try
             {
-                if (sSmallImage != ("")) { button.Image = new BitmapImage(new Uri(DMUtil.InstallFilePath("Images\\" + sSmallImage))); }
+                if (sSmallImage != "") { button.Image = new BitmapImage(new Uri(DMUtil.InstallFilePath("Images\\" + sSmallImage))); }
             }
             catch (FileNotFoundException fnfex)
             {
@@ -138,7 +138,7 @@ namespace ZallaNix
             }
         }
 
-        private global::Autodesk.Revit.UI.PulldownButton CreatePulldown(RibbonPanel panel,
+        private PulldownButton CreatePulldown(RibbonPanel panel,
             string sInternalNamePulldown, string sLabelPulldown, string sTooltipPulldown, string sHelpUrlPulldown,
             string sLargeImage, string sSmallImage
             )
@@ -147,13 +147,13 @@ namespace ZallaNix
             pulldownData.ToolTip = sTooltipPulldown;
             pulldownData.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, sHelpUrlPulldown));
 
-            Autodesk.Revit.UI.PulldownButton pulldown = (panel.AddItem(pulldownData) as global::Autodesk.Revit.UI.PulldownButton);
+            PulldownButton pulldown = panel.AddItem(pulldownData) as PulldownButton;
             AddImages(pulldown, sLargeImage, sSmallImage);
             return pulldown;
         }
 
-        private global::Autodesk.Revit.UI.PushButton CreateButtons(RibbonPanel panel,
-            global::Autodesk.Revit.UI.PulldownButton pulldown, 
+        private PushButton CreateButtons(RibbonPanel panel,
+            PulldownButton pulldown, 
             string sName, string sRibbonLabel, string sCommand,
             string sTooltip, string sHelpUrl,
             string sLargeImage, string sSmallImage
@@ -162,19 +162,19 @@ namespace ZallaNix
             // Create a push button to trigger a command add it to the ribbon panel:
             PushButtonData buttonData = CreatePushButton(sName, sRibbonLabel, sCommand, sTooltip, sHelpUrl, false);
 
-            global::Autodesk.Revit.UI.PushButton button = panel.AddItem(buttonData) as global::Autodesk.Revit.UI.PushButton;
+            PushButton button = panel.AddItem(buttonData) as PushButton;
             AddImages(button, sLargeImage, sSmallImage);
 
             if (pulldown != null)
             {
-                global::Autodesk.Revit.UI.PushButton pulldownItem = pulldown.AddPushButton(CreatePushButton(sName, sName, sCommand, sTooltip, sHelpUrl, false));
+                PushButton pulldownItem = pulldown.AddPushButton(CreatePushButton(sName, sName, sCommand, sTooltip, sHelpUrl, false));
                 AddImages(pulldownItem, sLargeImage, sSmallImage);
             }
 
             return button;
         }
 
-        private void CreatePulldownButtons(global::Autodesk.Revit.UI.PulldownButton pulldown, global::Autodesk.Revit.UI.PulldownButton general, 
+        private void CreatePulldownButtons(PulldownButton pulldown, PulldownButton general, 
             string sName, string sCommand, 
             string sTooltip, string sHelpUrl)
         {

@@ -44,11 +44,11 @@ namespace ZallaNix
 
             StreamReader reader = File.OpenText(f);
             string sNewBuild = reader.ReadLine();
-            if ((DMUtil.atoi(sNewBuild) > iCurrentVersion))
+            if (DMUtil.atoi(sNewBuild) > iCurrentVersion)
             {
                 long iNextUpdateCheckDate = DMUtil.RegGetLong("iNextUpdateCheckDate");
                 string sBuildToIgnore = DMUtil.RegGetStr("sBuildToIgnore");
-                if (bDisplayError || (((iNextUpdateCheckDate < DateTime.Today.ToUniversalTime().Ticks) && sBuildToIgnore != sNewBuild)))
+                if (bDisplayError || (iNextUpdateCheckDate < DateTime.Today.ToUniversalTime().Ticks && sBuildToIgnore != sNewBuild))
                 {
                     reader.ReadLine();
                     string sNewVersion = reader.ReadLine();
@@ -96,8 +96,7 @@ namespace ZallaNix
 
         private static string DownloadVersionFile()
         {
-            string sFilename = DMUtil.DownloadFile("https://files.dorlera.biz/aquabim-beta.txt", "");
-            return sFilename;
+            return DMUtil.DownloadFile("https://files.dorlera.biz/aquabim-beta.txt", "");
         }
 
         public static string NameOnly
