@@ -2,7 +2,7 @@ using System;
 
 namespace ZallaNix
 {
-    class DMP
+    class DMParameters
     {
         public static Guid ABIM_Flow = new Guid("A606454E-0327-4B8B-8AC7-B0C066592AE8");
         public static Guid ABIM_FlowLabel = new Guid("62FDE1C3-0490-4F70-9D4A-92D81C4596B1");
